@@ -1,0 +1,12 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace AccountableAPI.Data
+{
+    public class ApplicationDbContext : DbContext
+    {
+        public ApplicationDbContext(DbContextOptions<ApplicationDbContext> options)
+            : base(options)
+        {
+        }
+    }
+}

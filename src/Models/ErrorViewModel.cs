@@ -1,0 +1,7 @@
+namespace AccountableAPI.Models
+{
+    public class ErrorViewModel
+    {
+        public string RequestId { get; set; }
+    }
+}
