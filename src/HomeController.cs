@@ -22,13 +22,16 @@ namespace AccountableAPI.Controllers
         private readonly ILogger<HomeController> _logger;
         private readonly ApplicationDbContext _context;
 
-        public HomeController(ILogger<HomeController> logger, ApplicationDbContext context)
+        public HomeController(ILogger<HomeController> logger, ApplicationDbContext context, IConfiguration configuration)
         {
             _logger = logger;
             _context = context;
+            IPServerAddress = configuration["IPServerAddress"];
+            IPMasterServerAddress = configuration["IPMasterServerAddress"];
         }
         public string IPAddressOfClient = "";
-        public string IPServerAddress = "cash-server.example";
+        public string IPServerAddress = "";
+        public string IPMasterServerAddress = "";
         public string IPElrenexInKasa1 = "";
         public string Total = "";
         public string Response = "";
@@ -85,7 +88,7 @@ namespace AccountableAPI.Controllers
 
         public IActionResult IPDanasQuadaTecKasa1()
         {
-            string Kasa = "SR1";
+            string Kasa = "QuadaTecKasa1";
 
             string response = IndexToday(Kasa);
             ViewBag.Total = response;
@@ -94,7 +97,7 @@ namespace AccountableAPI.Controllers
 
         public IActionResult IPJucerQuadaTecKasa1()
         {
-            string Kasa = "SR1";
+            string Kasa = "QuadaTecKasa1";
             string response = IndexYesterday(Kasa);
             ViewBag.Total = response;
             return View();
@@ -170,7 +173,7 @@ namespace AccountableAPI.Controllers
                                 string[] splitResponse = Response.Split('.');
                                 int countResponseLength = splitResponse.Length;
                                 string stariDioBroja = splitResponse[0].Substring(splitResponse[0].Length - 4);
-                                string noviritariDioBroja = splitResponse[1].Substring(0, 2);
+                                string noviritariDioBroja = splitResponse[1].Substring(0, 3);
 
                                 Response = stariDioBroja + "." + noviritariDioBroja;
 
@@ -223,7 +226,7 @@ namespace AccountableAPI.Controllers
                                 string[] splitResponse = Response.Split('.');
                                 int countResponseLength = splitResponse.Length;
                                 string stariDioBroja = splitResponse[0].Substring(splitResponse[0].Length - 4);
-                                string noviritariDioBroja = splitResponse[1].Substring(0, 2);
+                                string noviritariDioBroja = splitResponse[1].Substring(0, 3);
 
                                 Response = stariDioBroja + "." + noviritariDioBroja;
 
@@ -324,6 +327,11 @@ namespace AccountableAPI.Controllers
             {
                 int StringLabixar = Convert.ToInt32(splitResponse[1].Substring(0, 2));
                 splitResponse[1] = (StringLabixar + 1).ToString("00");
+                if (splitResponse[1] == "100")
+                {
+                    splitResponse[0] = (Convert.ToInt64(splitResponse[0]) + 1).ToString();
+                    splitResponse[1] = "00";
+                }
             }
             response = string.Format("{0}.{1}", splitResponse[0], splitResponse[1].Substring(0, 2));
             return response;
@@ -406,6 +414,11 @@ namespace AccountableAPI.Controllers
                 int StringLabixar = Convert.ToInt32(splitResponse[1].Substring(0, 2));
                 StringLabixar = StringLabixar + 1;
                 splitResponse[1] = StringLabixar.ToString("00");
+                if (splitResponse[1] == "100")
+                {
+                    splitResponse[0] = (Convert.ToInt64(splitResponse[0]) + 1).ToString();
+                    splitResponse[1] = "00";
+                }
             }
             response = string.Format("{0}.{1}", splitResponse[0], splitResponse[1].Substring(0, 2));
             return response;
@@ -417,7 +430,7 @@ namespace AccountableAPI.Controllers
         public IActionResult IndexDates()
         {
             // The hostname and port on which the server application runs on
-            string hostname = "203.0.113.10";
+            string hostname = IPMasterServerAddress;
 
             int port = 9701;
 
