@@ -1,11 +1,16 @@
 using AccountableAPI.Models;
 using AccountableAPI.Data;
 using System.Diagnostics;
+using System.Globalization;
+using System.Security.Claims;
 using System.Net.Sockets;
 using System.Text;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using System.Net.NetworkInformation;
@@ -17,15 +22,18 @@ using Microsoft.Extensions.Logging;
 
 namespace AccountableAPI.Controllers
 {
+    [Authorize]
     public class HomeController : Controller
     {
         private readonly ILogger<HomeController> _logger;
         private readonly ApplicationDbContext _context;
+        private readonly IConfiguration _configuration;
 
         public HomeController(ILogger<HomeController> logger, ApplicationDbContext context, IConfiguration configuration)
         {
             _logger = logger;
             _context = context;
+            _configuration = configuration;
             IPServerAddress = configuration["IPServerAddress"];
             IPMasterServerAddress = configuration["IPMasterServerAddress"];
         }
@@ -36,22 +44,26 @@ namespace AccountableAPI.Controllers
         public string Total = "";
         public string Response = "";
 
+        [AllowAnonymous]
         public IActionResult Login()
         {
             return View();
         }
         [HttpPost]
+        [AllowAnonymous]
         [ValidateAntiForgeryToken]
         public async Task<IActionResult> Login(Login login)
         {
-            if (login.Email == "antonikrolo" && login.Password == "<password-1>")
+            if (login.Email == "antonikrolo" && login.Password == _configuration["Passwords:antonikrolo"])
             {
+                await SignIn(login.Email);
                 return RedirectToAction(nameof(LoginDravetorBelvaza));
             }
             else
             {
-                if (login.Email == "elrenex" && login.Password == "<password-2>")
+                if (login.Email == "elrenex" && login.Password == _configuration["Passwords:elrenex"])
                 {
+                    await SignIn(login.Email);
                     return RedirectToAction(nameof(LoginElrenexIn));
                 }
                 else {
@@ -59,6 +71,10 @@ namespace AccountableAPI.Controllers
 
                 }
             }
+        }
+        private Task SignIn(string name)
+        {
+            return HttpContext.SignInAsync(new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, name) }, CookieAuthenticationDefaults.AuthenticationScheme)));
         }
         public IActionResult LoginDravetorBelvaza()
         {
@@ -291,7 +307,7 @@ namespace AccountableAPI.Controllers
             try
             {
                 // Establish connection to server application
-                TcpClient client = new TcpClient();
+                using TcpClient client = new TcpClient();
                 client.Connect(hostname, port);
 
                 // Send the register code to the server application
@@ -320,10 +336,14 @@ namespace AccountableAPI.Controllers
             {
                 this.RedirectToAction(nameof(Mistake));
             }
+            if (!decimal.TryParse(Response, NumberStyles.Number, CultureInfo.InvariantCulture, out _))
+            {
+                return "Aplikacija pokušava doći do rezultata. Molimo pokušajte kasnije.";
+            }
             string response = string.Empty;
             string[] splitResponse = Response.Split('.');
             string Prva = splitResponse[1].Substring(2,1);
-            if (Convert.ToInt32(Prva) > 5)
+            if (Convert.ToInt32(Prva) >= 5)
             {
                 int StringLabixar = Convert.ToInt32(splitResponse[1].Substring(0, 2));
                 splitResponse[1] = (StringLabixar + 1).ToString("00");
@@ -377,7 +397,7 @@ namespace AccountableAPI.Controllers
             try
             {
                 // Establish connection to server application
-                TcpClient client = new TcpClient();
+                using TcpClient client = new TcpClient();
                 client.Connect(hostname, port);
 
                 // Send the register code to the server application
@@ -406,10 +426,14 @@ namespace AccountableAPI.Controllers
             {
                 this.RedirectToAction(nameof(Mistake));
             }
+            if (!decimal.TryParse(Response, NumberStyles.Number, CultureInfo.InvariantCulture, out _))
+            {
+                return "Aplikacija pokušava doći do rezultata. Molimo pokušajte kasnije.";
+            }
             string response = string.Empty;
             string[] splitResponse = Response.Split('.');
             string Prva = splitResponse[1].Substring(2, 1);
-            if (Convert.ToInt32(Prva) > 5)
+            if (Convert.ToInt32(Prva) >= 5)
             {
                 int StringLabixar = Convert.ToInt32(splitResponse[1].Substring(0, 2));
                 StringLabixar = StringLabixar + 1;
@@ -423,6 +447,7 @@ namespace AccountableAPI.Controllers
             response = string.Format("{0}.{1}", splitResponse[0], splitResponse[1].Substring(0, 2));
             return response;
         }
+        [AllowAnonymous]
         public IActionResult Mistake()
         {
             return View();
@@ -499,16 +524,19 @@ namespace AccountableAPI.Controllers
         }
 
 
+        [AllowAnonymous]
         public IActionResult Privacy()
         {
             return View();
         }
 
+        [AllowAnonymous]
         [ResponseCache(Duration = 0, Location = ResponseCacheLocation.None, NoStore = true)]
         public IActionResult Error()
         {
             return View(new ErrorViewModel { RequestId = Activity.Current?.Id ?? HttpContext.TraceIdentifier });
         }
+        [AllowAnonymous]
         public IActionResult Index()
         {
 

@@ -1,6 +1,7 @@
 // Stand-in for the three outside servers that HomeController reaches and that can't be had here:
 // the cash server (127.0.0.1:9700) answers a register's code with that register's address, an unknown code with nothing;
-// each register (its own 127.0.0.x, port 9089) sends "<yesterday>,<today>\r\n" as soon as it is connected;
+// each register (its own 127.0.0.x, port 9089) sends "<yesterday>,<today>\r\n" as soon as it is connected
+// (CODE=ADDRESS alone names an address where no register answers);
 // the master server (127.0.0.1:9701) answers IndexDates's greeting with ANSWER.
 // Usage: dotnet run --project stubs -- master=ANSWER CODE=ADDRESS=YESTERDAY,TODAY ...
 using System.Net;
@@ -18,7 +19,8 @@ foreach (var arg in args)
     else
     {
         addresses[parts[0]] = parts[1];
-        Serve(Listen(parts[1], 9089), false, _ => parts[2] + "\r\n");
+        if (parts.Length > 2)
+            Serve(Listen(parts[1], 9089), false, _ => parts[2] + "\r\n");
     }
 }
 Serve(Listen("127.0.0.1", 9700), true, code => addresses.GetValueOrDefault(code.Trim(), ""));

@@ -14,6 +14,19 @@ namespace AccountableAPI.Tests
             _factory = factory;
         }
 
+        public static async Task<HttpResponseMessage> SignIn(HttpClient client, string email, string password)
+        {
+            var form = await client.GetStringAsync("/Home/Login");
+            var token = Regex.Match(form, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+
+            return await client.PostAsync("/Home/Login", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["Email"] = email,
+                ["Password"] = password,
+                ["__RequestVerificationToken"] = token,
+            }));
+        }
+
         [Theory]
         [InlineData("antonikrolo", "<password-1>", "/Home/LoginDravetorBelvaza")]
         [InlineData("elrenex", "<password-2>", "/Home/LoginElrenexIn")]
@@ -21,15 +34,7 @@ namespace AccountableAPI.Tests
         public async Task SigningInGoesWhereTheAccountLands(string email, string password, string landing)
         {
             var client = _factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
-            var form = await client.GetStringAsync("/Home/Login");
-            var token = Regex.Match(form, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-
-            var response = await client.PostAsync("/Home/Login", new FormUrlEncodedContent(new Dictionary<string, string>
-            {
-                ["Email"] = email,
-                ["Password"] = password,
-                ["__RequestVerificationToken"] = token,
-            }));
+            var response = await SignIn(client, email, password);
 
             Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
             Assert.Equal(landing, response.Headers.Location.OriginalString);
@@ -48,9 +53,19 @@ namespace AccountableAPI.Tests
         [InlineData("/Home/Error", "<code>")]
         public async Task PageOpens(string path, string content)
         {
-            var page = await _factory.CreateClient().GetStringAsync(path);
+            var client = _factory.CreateClient();
+            await SignIn(client, "elrenex", "<password-2>");
 
-            Assert.Contains(content, page);
+            Assert.Contains(content, await client.GetStringAsync(path));
+        }
+
+        [Fact]
+        public async Task OnlyTheHomePageOpensBeforeSigningIn()
+        {
+            var client = _factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+
+            Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/")).StatusCode);
+            Assert.StartsWith("/Home/Login?", (await client.GetAsync("/Home/IPDanasQuadaTecKasa1")).Headers.Location.PathAndQuery);
         }
     }
 }

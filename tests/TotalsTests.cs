@@ -22,6 +22,7 @@ namespace AccountableAPI.Tests
         public TotalsTests(StandInsFactory factory)
         {
             _client = factory.CreateClient();
+            HomeControllerTests.SignIn(_client, "antonikrolo", "<password-1>").GetAwaiter().GetResult();
         }
 
         private static Process StartStandIns(params string[] args)
@@ -64,10 +65,19 @@ namespace AccountableAPI.Tests
 
         [Fact]
         public Task TotalIsRoundedByItsThirdDecimal() => AssertTotals(
-            new[] { "4=127.0.0.2=1.116,1.115", "65=127.0.0.3=15.996,0.999", "64=127.0.0.4=123456789012.4567,123456789012.3451" },
+            new[] { "4=127.0.0.2=1.116,1.114", "65=127.0.0.3=15.996,0.995", "64=127.0.0.4=123456789012.4567,123456789012.3451" },
             ("IPJucerQuadaTecKasa1", "1.12"), ("IPDanasQuadaTecKasa1", "1.11"),
             ("IPJucerBravatecKasa1", "16.00"), ("IPDanasBravatecKasa1", "1.00"),
-            ("IPJucerDorlaZa", "9012.46"), ("IPDanasDorlaZa", "9012.34"));
+            ("IPJucerDorlaZa", "9012.46"), ("IPDanasDorlaZa", "9012.35"));
+
+        [Fact]
+        public async Task TotalPageSaysSoWhenAServerCannotBeReached()
+        {
+            const string message = "Aplikacija pokušava doći do rezultata. Molimo pokušajte kasnije.";
+            Assert.Equal(message, await Total("IPJucerDorlaZa"));
+            Assert.Equal(message, await Total("IPDanasDorlaZa"));
+            await AssertTotals(new[] { "64=127.0.0.4" }, ("IPJucerDorlaZa", message));
+        }
 
         [Fact]
         public async Task IndexDatesShowsWhatTheMasterAnswers()
