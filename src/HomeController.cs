@@ -188,10 +188,10 @@ namespace AccountableAPI.Controllers
                             {
                                 string[] splitResponse = Response.Split('.');
                                 int countResponseLength = splitResponse.Length;
-                                string stariDioBroja = splitResponse[0].Substring(splitResponse[0].Length - 4);
-                                string noviritariDioBroja = splitResponse[1].Substring(0, 3);
+                                string cijeliDioBroja = splitResponse[0].Substring(splitResponse[0].Length - 4);
+                                string decimalniDioBroja = splitResponse[1].Substring(0, 3);
 
-                                Response = stariDioBroja + "." + noviritariDioBroja;
+                                Response = cijeliDioBroja + "." + decimalniDioBroja;
 
                             }
                             Response = Response.Replace("\r\n", "");
@@ -241,10 +241,10 @@ namespace AccountableAPI.Controllers
                             {
                                 string[] splitResponse = Response.Split('.');
                                 int countResponseLength = splitResponse.Length;
-                                string stariDioBroja = splitResponse[0].Substring(splitResponse[0].Length - 4);
-                                string noviritariDioBroja = splitResponse[1].Substring(0, 3);
+                                string cijeliDioBroja = splitResponse[0].Substring(splitResponse[0].Length - 4);
+                                string decimalniDioBroja = splitResponse[1].Substring(0, 3);
 
-                                Response = stariDioBroja + "." + noviritariDioBroja;
+                                Response = cijeliDioBroja + "." + decimalniDioBroja;
 
                             }
                             Response = Response.Replace("\r\n", "");
@@ -342,11 +342,11 @@ namespace AccountableAPI.Controllers
             }
             string response = string.Empty;
             string[] splitResponse = Response.Split('.');
-            string Prva = splitResponse[1].Substring(2,1);
-            if (Convert.ToInt32(Prva) >= 5)
+            string TrecaDecimala = splitResponse[1].Substring(2,1);
+            if (Convert.ToInt32(TrecaDecimala) >= 5)
             {
-                int StringLabixar = Convert.ToInt32(splitResponse[1].Substring(0, 2));
-                splitResponse[1] = (StringLabixar + 1).ToString("00");
+                int PrveDvijeDecimale = Convert.ToInt32(splitResponse[1].Substring(0, 2));
+                splitResponse[1] = (PrveDvijeDecimale + 1).ToString("00");
                 if (splitResponse[1] == "100")
                 {
                     splitResponse[0] = (Convert.ToInt64(splitResponse[0]) + 1).ToString();
@@ -432,12 +432,12 @@ namespace AccountableAPI.Controllers
             }
             string response = string.Empty;
             string[] splitResponse = Response.Split('.');
-            string Prva = splitResponse[1].Substring(2, 1);
-            if (Convert.ToInt32(Prva) >= 5)
+            string TrecaDecimala = splitResponse[1].Substring(2, 1);
+            if (Convert.ToInt32(TrecaDecimala) >= 5)
             {
-                int StringLabixar = Convert.ToInt32(splitResponse[1].Substring(0, 2));
-                StringLabixar = StringLabixar + 1;
-                splitResponse[1] = StringLabixar.ToString("00");
+                int PrveDvijeDecimale = Convert.ToInt32(splitResponse[1].Substring(0, 2));
+                PrveDvijeDecimale = PrveDvijeDecimale + 1;
+                splitResponse[1] = PrveDvijeDecimale.ToString("00");
                 if (splitResponse[1] == "100")
                 {
                     splitResponse[0] = (Convert.ToInt64(splitResponse[0]) + 1).ToString();
