@@ -175,19 +175,15 @@ namespace AccountableAPI.Controllers
                         var response = Encoding.ASCII.GetString(bytes, 0, read);
                         response = response.Split(',')[0];
                        
-                        int RespStatus = 0;
                         timeout++;
                         if (timeout > 0)
                         {
-                            RespStatus++;
-
                             Console.WriteLine(response);
                             Response = response;
 
                             if (Response.Length > 15)
                             {
                                 string[] splitResponse = Response.Split('.');
-                                int countResponseLength = splitResponse.Length;
                                 string cijeliDioBroja = splitResponse[0].Substring(splitResponse[0].Length - 4);
                                 string decimalniDioBroja = splitResponse[1].Substring(0, 3);
 
@@ -229,18 +225,14 @@ namespace AccountableAPI.Controllers
                         var read = ns.Read(bytes, 0, bytes.Length);
                         var response = Encoding.ASCII.GetString(bytes, 0, read);
                         response = response.Split(',')[1];
-                        int RespStatus = 0;
                         timeout++;
                         if (timeout > 0)
                         {
-                            RespStatus++;
-
                             Console.WriteLine(response);
                             Response = response;
                             if (Response.Length > 15)
                             {
                                 string[] splitResponse = Response.Split('.');
-                                int countResponseLength = splitResponse.Length;
                                 string cijeliDioBroja = splitResponse[0].Substring(splitResponse[0].Length - 4);
                                 string decimalniDioBroja = splitResponse[1].Substring(0, 3);
 
@@ -303,7 +295,6 @@ namespace AccountableAPI.Controllers
             string hostname = IPServerAddress;
             int port = 9700;
 
-            int timeout = 0;
             try
             {
                 // Establish connection to server application
@@ -322,7 +313,6 @@ namespace AccountableAPI.Controllers
                 string ip = Encoding.ASCII.GetString(buffer, 0, count);
                 if (!String.IsNullOrEmpty(ip))
                 {
-                    timeout++;
                     time = ip;
                     time = time.Replace("\r\n", "");
                     Response = CalculateYesterday(time);
@@ -393,7 +383,6 @@ namespace AccountableAPI.Controllers
             string hostname = IPServerAddress;
             int port = 9700;
 
-            int timeout = 0;
             try
             {
                 // Establish connection to server application
@@ -412,7 +401,6 @@ namespace AccountableAPI.Controllers
                 string ip = Encoding.ASCII.GetString(buffer, 0, count);
                 if (!String.IsNullOrEmpty(ip))
                 {
-                    timeout++;
                     time = ip;
                     time = time.Replace("\r\n", "");
                     Response = CalculateToday(time);
@@ -482,16 +470,15 @@ namespace AccountableAPI.Controllers
                     {
                         Console.WriteLine("Master server connected: " + (response != null));
                         Console.WriteLine(response);
-                        string resp = response;
-                        string[] splitResponse = resp.Split('.');
-                        if (resp.Contains("."))
+                        string[] splitResponse = response.Split('.');
+                        if (response.Contains("."))
                         {
 
                             string test = splitResponse[0] + splitResponse[1];
                             double test2 = Convert.ToDouble(test);
                             Console.WriteLine(test2);
 
-                            if (resp == null)
+                            if (response == null)
                             {
                                 ViewBag.Total = "No data";
                             }
@@ -539,9 +526,6 @@ namespace AccountableAPI.Controllers
         [AllowAnonymous]
         public IActionResult Index()
         {
-
-            string DobivenPodatak = IPElrenexInKasa1;
-
 
             return View();
         }
