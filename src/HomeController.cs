@@ -307,15 +307,13 @@ namespace AccountableAPI.Controllers
                 stream.Write(data, 0, data.Length);
 
                 // Receive response from server application
-                String time = "0";
                 byte[] buffer = new byte[1024];
                 int count = stream.Read(buffer, 0, buffer.Length);
                 string ip = Encoding.ASCII.GetString(buffer, 0, count);
                 if (!String.IsNullOrEmpty(ip))
                 {
-                    time = ip;
-                    time = time.Replace("\r\n", "");
-                    Response = CalculateYesterday(time);
+                    ip = ip.Replace("\r\n", "");
+                    Response = CalculateYesterday(ip);
                     client.Close();
                 }
 
@@ -395,15 +393,13 @@ namespace AccountableAPI.Controllers
                 stream.Write(data, 0, data.Length);
 
                 // Receive response from server application
-                String time = "0";
                 byte[] buffer = new byte[1024];
                 int count = stream.Read(buffer, 0, buffer.Length);
                 string ip = Encoding.ASCII.GetString(buffer, 0, count);
                 if (!String.IsNullOrEmpty(ip))
                 {
-                    time = ip;
-                    time = time.Replace("\r\n", "");
-                    Response = CalculateToday(time);
+                    ip = ip.Replace("\r\n", "");
+                    Response = CalculateToday(ip);
                     client.Close();
                 }
 
