@@ -163,7 +163,7 @@ namespace AccountableAPI.Controllers
         {
             string Response = "";
             int port = 9089;
-            int timeout = 0;
+            int readCount = 0;
             try
             {
                 using (TcpClient tcpc = new TcpClient(ipClientAddress, port))
@@ -175,8 +175,8 @@ namespace AccountableAPI.Controllers
                         var response = Encoding.ASCII.GetString(bytes, 0, read);
                         response = response.Split(',')[0];
                        
-                        timeout++;
-                        if (timeout > 0)
+                        readCount++;
+                        if (readCount > 0)
                         {
                             Console.WriteLine(response);
                             Response = response;
@@ -214,7 +214,7 @@ namespace AccountableAPI.Controllers
         {
             string Response = "";
             int port = 9089;
-            int timeout = 0;
+            int readCount = 0;
             try
             {
                 using (TcpClient tcpc = new TcpClient(ipClientAddress, port))
@@ -225,8 +225,8 @@ namespace AccountableAPI.Controllers
                         var read = ns.Read(bytes, 0, bytes.Length);
                         var response = Encoding.ASCII.GetString(bytes, 0, read);
                         response = response.Split(',')[1];
-                        timeout++;
-                        if (timeout > 0)
+                        readCount++;
+                        if (readCount > 0)
                         {
                             Console.WriteLine(response);
                             Response = response;
@@ -262,29 +262,29 @@ namespace AccountableAPI.Controllers
         public string IndexYesterday(string kasa)
         {
 
-            string test = string.Empty;
+            string code = string.Empty;
             string Response = "";
             if (kasa.Contains("DorlaZa"))
             {
-                test = "64";
+                code = "64";
             }
             else
             {
                 if (kasa.Contains("ElrenexKasa1"))
                 {
-                    test = "48";
+                    code = "48";
                 }
                 else
                 {
                     if (kasa.Contains("BravatecKasa1"))
                     {
-                        test = "65";
+                        code = "65";
                     }
                     else
                     {
                         if (kasa.Contains("QuadaTecKasa1"))
                         {
-                            test = "4";
+                            code = "4";
                         }
 
                     }
@@ -302,7 +302,7 @@ namespace AccountableAPI.Controllers
                 client.Connect(hostname, port);
 
                 // Send the register code to the server application
-                byte[] data = Encoding.ASCII.GetBytes(test + "\n");
+                byte[] data = Encoding.ASCII.GetBytes(code + "\n");
                 NetworkStream stream = client.GetStream();
                 stream.Write(data, 0, data.Length);
 
@@ -348,29 +348,29 @@ namespace AccountableAPI.Controllers
         public string IndexToday(string kasa)
         {
 
-            string test = string.Empty;
+            string code = string.Empty;
             string Response = "";
             if (kasa.Contains("DorlaZa"))
             {
-                test = "64";
+                code = "64";
             }
             else
             {
                 if (kasa.Contains("ElrenexKasa1"))
                 {
-                    test = "48";
+                    code = "48";
                 }
                 else
                 {
                     if (kasa.Contains("BravatecKasa1"))
                     {
-                        test = "65";
+                        code = "65";
                     }
                     else
                     {
                         if (kasa.Contains("QuadaTecKasa1"))
                         {
-                            test = "4";
+                            code = "4";
                         }
 
                     }
@@ -388,7 +388,7 @@ namespace AccountableAPI.Controllers
                 client.Connect(hostname, port);
 
                 // Send the register code to the server application
-                byte[] data = Encoding.ASCII.GetBytes(test + "\n");
+                byte[] data = Encoding.ASCII.GetBytes(code + "\n");
                 NetworkStream stream = client.GetStream();
                 stream.Write(data, 0, data.Length);
 
@@ -470,9 +470,9 @@ namespace AccountableAPI.Controllers
                         if (response.Contains("."))
                         {
 
-                            string test = splitResponse[0] + splitResponse[1];
-                            double test2 = Convert.ToDouble(test);
-                            Console.WriteLine(test2);
+                            string digits = splitResponse[0] + splitResponse[1];
+                            double total = Convert.ToDouble(digits);
+                            Console.WriteLine(total);
 
                             if (response == null)
                             {
@@ -480,7 +480,7 @@ namespace AccountableAPI.Controllers
                             }
                             else
                             {
-                                ViewBag.Total = test2;
+                                ViewBag.Total = total;
                             }
 
 
